@@ -909,7 +909,7 @@ namespace UniformityCompensation
                 CTxyz[i].Y = (float)(TargetNode.CT_TarCoor[0].TCord.Y * LumCorreCoef);
                 CTxyz[i].Z = (float)(TargetNode.CT_TarCoor[0].TCord.Z * LumCorreCoef);
             }
-            float _T_X, _T_Y, _T_Z;
+            double _T_X, _T_Y, _T_Z;
             for (int n = 0; n < vNodeQty; n++)
             {
                 for (int m = 0; m < hNodeQty; m++)
@@ -980,7 +980,7 @@ namespace UniformityCompensation
                 CTxyz[i].Y = (float)(TargetNode.CT_TarCoor[0].TCord.Y * LumCorreCoef);
                 CTxyz[i].Z = (float)(TargetNode.CT_TarCoor[0].TCord.Z * LumCorreCoef);
             }
-            float _T_X, _T_Y, _T_Z;
+            double _T_X, _T_Y, _T_Z;
             for (int n = 0; n < vNodeQty; n++)
             {
                 for (int m = 0; m < hNodeQty; m++)
