@@ -49,11 +49,10 @@ namespace UniformityCompensation
                         for (int j = 0; j < vAreaQty; j++)
                         {
                             Point p = new Point();
-                            // Here Width/64 is integer division before dividing by 6.0, so 1920
-                            // gives 30/6 = 5 and X = 5, 15, 25, unlike the 5x5 branch, which keeps
-                            // the fraction.
-                            p.X = (int)Math.Round(MonitorResolution.Width / 64 / 6.0 * (2 * i + 1), 0);
-                            p.Y = (int)Math.Round(MonitorResolution.Height / 64 / 6.0 * (2 * j + 1), 0);
+                            // Width is divided by 64.0 before the area spacing, as in the 5x5
+                            // branch, so with width 1920: 1920/64/6 = 5, giving X = 5, 15, 25.
+                            p.X = (int)Math.Round(MonitorResolution.Width / 64.0 / 6.0 * (2 * i + 1), 0);
+                            p.Y = (int)Math.Round(MonitorResolution.Height / 64.0 / 6.0 * (2 * j + 1), 0);
                             AreaPosition[i, j] = p;
                         }
                     }
@@ -544,9 +543,6 @@ namespace UniformityCompensation
                 for (int x = startX + 1; x < endX; x++)
                 {
                     pDisplay.Disrict[x, y] = CopyNode(pDisplay.Disrict[startX, y]);
-                    // This replaces the copy just made, so the right edge nodes share the same
-                    // object as the source column, unlike the other three edges.
-                    pDisplay.Disrict[x, y] = pDisplay.Disrict[startX, y];
                 }
             }
 
