@@ -75,8 +75,8 @@ namespace UniformityCompensation
         }
         /// <summary>
         /// Copies targets, grey and RGB data element by element. The virP, coor and CT_Gain arrays
-        /// inside the structs are shared with pNode, not duplicated. m_W255Pat, GainMax, GainMin
-        /// and User_Define_CoorNo are not copied.
+        /// inside the structs are shared with pNode, not duplicated. GainMax, GainMin and
+        /// User_Define_CoorNo are not copied.
         /// </summary>
         public Node(Node pNode)
         {
@@ -97,6 +97,7 @@ namespace UniformityCompensation
             m_R255Pat = pNode.m_R255Pat;
             m_G255Pat = pNode.m_G255Pat;
             m_B255Pat = pNode.m_B255Pat;
+            m_W255Pat = pNode.m_W255Pat;
         }
         /// <summary>
         /// Allocates the coor, CT_Gain and virP arrays of every target. The set methods write into
@@ -167,9 +168,8 @@ namespace UniformityCompensation
             CT_TarCoor[4].CT_Gain[0] = 0;
             CT_TarCoor[4].CT_Gain[1] = 0;
             CT_TarCoor[4].CT_Gain[2] = 0;
-            // The sxCof/syCof offset is applied to slots 0 to 3 only; slot 4 keeps its literal
-            // coordinates.
-            for (int i = 0; i < 4; i++)
+            // The sxCof/syCof offset is applied to all five default slots.
+            for (int i = 0; i < 5; i++)
             {
                 CT_TarCoor[i].coor[0] += sxCof;
                 CT_TarCoor[i].coor[1] += syCof;
@@ -330,10 +330,6 @@ namespace UniformityCompensation
             System.Text.RegularExpressions.Regex SpaceOrTab = new System.Text.RegularExpressions.Regex(@" |\t|\r");
             while ((line = Strs[indexLine++]) != null)
             {
-                // The loop stops before processing the element after the last newline. A file
-                // ending with a newline therefore still has all its entries parsed.
-                if (indexLine >= Strs.Length)
-                    break;
                 if (line.Length > 0)
                 {
                     sArray = SpaceOrTab.Split(line);
@@ -372,6 +368,10 @@ namespace UniformityCompensation
                         }
                     }
                 }
+                // The loop stops after the last element is parsed, so a last line without a
+                // newline still gives its entry; after a final newline that element is empty.
+                if (indexLine >= Strs.Length)
+                    break;
             }
             r.Close();
             return indexCT_TarCoor;
