@@ -184,10 +184,10 @@ namespace UniformitySimulation
             pLB = new Point(0, 0);
             pLT.X = pH / m_NodeInterval;
             pLT.Y = pV / m_NodeInterval;
-            pRT.X = pLT.X + 1;
+            pRT.X = pLT.X + 2;
             pRT.Y = pLT.Y;
             pLB.X = pLT.X;
-            pLB.Y = pLT.Y + 1;
+            pLB.Y = pLT.Y + 2;
             pRB.X = pRT.X;
             pRB.Y = pLB.Y;
 
