@@ -19,18 +19,11 @@ namespace UniformityCompensation.Tests
             return compact;
         }
 
-        static double White(Node node)
-        {
-            double x, y, z;
-            node.GetPatternXYZ(255, out x, out y, out z);
-            return y;
-        }
-
         /// <summary>The node at (x, y) is a copy of the one at (fromX, fromY): same values, own object.</summary>
         static void AssertCopied(FullDisplay full, int x, int y, int fromX, int fromY)
         {
             Assert.NotSame(full.Disrict[fromX, fromY], full.Disrict[x, y]);
-            Assert.Equal(White(full.Disrict[fromX, fromY]), White(full.Disrict[x, y]));
+            Assert.Equal(full.Disrict[fromX, fromY].m_W255Pat.Y, full.Disrict[x, y].m_W255Pat.Y);
             double rx, ry, rz;
             full.Disrict[x, y].GetPatternXYZ(511, out rx, out ry, out rz);
             Assert.Equal(full.Disrict[fromX, fromY].m_R255Pat.X, rx);
@@ -49,7 +42,7 @@ namespace UniformityCompensation.Tests
             Assert.Equal(9, full.Valid.Cast<bool>().Count(v => v));
             Assert.True(full.Valid[30, 17]);
             // Halfway between the areas at columns 10 and 30 of the middle row.
-            Assert.Equal((White(compact.Area[0, 1]) + White(compact.Area[1, 1])) / 2, White(full.Disrict[20, 17]), 9);
+            Assert.Equal((compact.Area[0, 1].m_W255Pat.Y + compact.Area[1, 1].m_W255Pat.Y) / 2, full.Disrict[20, 17].m_W255Pat.Y, 9);
             AssertCopied(full, 55, 17, 50, 17);
             AssertCopied(full, 60, 34, 50, 28);
         }
@@ -65,13 +58,13 @@ namespace UniformityCompensation.Tests
             Assert.Equal(new[] { 6, 18, 30, 42, 54 }, Enumerable.Range(0, 5).Select(i => compact.AreaPosition[i, 0].X));
             Assert.Equal(new[] { 3, 10, 17, 24, 30 }, Enumerable.Range(0, 5).Select(j => compact.AreaPosition[0, j].Y));
             Assert.Equal(25, full.Valid.Cast<bool>().Count(v => v));
-            Assert.Equal(White(compact.Area[2, 2]), White(full.Disrict[30, 17]), 9);
+            Assert.Equal(compact.Area[2, 2].m_W255Pat.Y, full.Disrict[30, 17].m_W255Pat.Y, 9);
             AssertCopied(full, 30, 0, 30, 3);
             AssertCopied(full, 30, 34, 30, 30);
             AssertCopied(full, 0, 17, 6, 17);
             AssertCopied(full, 60, 17, 54, 17);
             AssertCopied(full, 0, 0, 6, 3);
-            Assert.Equal(White(compact.Area[4, 4]), White(full.Disrict[60, 34]), 9);
+            Assert.Equal(compact.Area[4, 4].m_W255Pat.Y, full.Disrict[60, 34].m_W255Pat.Y, 9);
         }
     }
 }
