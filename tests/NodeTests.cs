@@ -93,9 +93,13 @@ namespace UniformityCompensation.Tests
         }
 
         [Fact]
-        public void CopiedNode_KeepsGrey255AndItsWhite()
+        public void CopiedNode_KeepsGrey255ItsWhiteAndEveryTarget()
         {
-            Node source = Measured.Fill(new Node(), 200);
+            string folder = Measured.TempFolder();
+            File.WriteAllLines(Path.Combine(folder, "GP.ini"), Enumerable.Range(0, 13).Select(i => "T" + i + " 0.3 0.3"));
+            Node source = new Node();
+            source.ReadIniFile(folder);
+            Measured.Fill(source, 200);
             double x, y, z;
 
             Node copy = new Node(source);
@@ -104,6 +108,7 @@ namespace UniformityCompensation.Tests
             Assert.Equal(200, y);
             Assert.Equal(200, copy.m_W255Pat.Y);
             Assert.Equal(source.m_W255Pat.X, copy.m_W255Pat.X);
+            Assert.Equal("T12", copy.CT_TarCoor[12].name);
         }
 
         [Theory]
@@ -123,6 +128,8 @@ namespace UniformityCompensation.Tests
             Assert.Equal("Mine", node.CT_TarCoor[1].name);
             Assert.Equal(0.300, node.CT_TarCoor[1].coor[0]);
             Assert.Equal(0.310, node.CT_TarCoor[1].coor[1]);
+            // Two targets still leave the four slots that the grey-only gains fill.
+            Measured.Fill(node, 200, primaries: false).BuildXYZGammaDB2_Mono();
         }
 
         [Fact]

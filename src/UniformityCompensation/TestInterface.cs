@@ -75,11 +75,12 @@ namespace UniformityCompensation
         }
         /// <summary>
         /// Copies targets, grey and RGB data element by element. The virP, coor and CT_Gain arrays
-        /// inside the structs are shared with pNode, not duplicated. GainMax, GainMin and
-        /// User_Define_CoorNo are not copied.
+        /// inside the structs are shared with pNode, not duplicated. The target array takes
+        /// pNode's length. GainMax, GainMin and User_Define_CoorNo are not copied.
         /// </summary>
         public Node(Node pNode)
         {
+            CT_TarCoor = new _CT_TarCoor[pNode.CT_TarCoor.Length];
             for (int i = 0; i < CT_TarCoor.Length; i++)
             {
                 CT_TarCoor[i] = pNode.CT_TarCoor[i];
@@ -319,10 +320,11 @@ namespace UniformityCompensation
 
             System.Text.RegularExpressions.Regex regNewLine = new System.Text.RegularExpressions.Regex(@"\n");
             string input = r.ReadToEnd();
+            r.Close();
             string[] Strs = regNewLine.Split(input);
-            // The array is sized by line count, so slots left over after the parsed entries keep
-            // an empty name.
-            CT_TarCoor = new _CT_TarCoor[Strs.Length];
+            // The array is sized by line count, but never below the 12 default slots, so the four
+            // gain slots always exist; slots left over after the parsed entries keep an empty name.
+            CT_TarCoor = new _CT_TarCoor[Math.Max(Strs.Length, Def_Tracking_CT_NO)];
             iniCT_TarCoor();
 
             // \r is a separator so that files with CRLF line endings do not leave a trailing \r on
@@ -335,7 +337,7 @@ namespace UniformityCompensation
                     sArray = SpaceOrTab.Split(line);
                     if (sArray.Length >= 3 && sArray[0] != null && sArray[1] != null && sArray[2] != null)
                     {
-                        if (!sArray[0].StartsWith(@"//"))
+                        if (!line.TrimStart().StartsWith(@"//"))
                         {
                             CT_TarCoor[indexCT_TarCoor].coor = new double[2];
                             CT_TarCoor[indexCT_TarCoor].CT_Gain = new double[3];
@@ -353,7 +355,7 @@ namespace UniformityCompensation
                                 {
                                     // double.Parse uses the current culture, so the decimal
                                     // separator in the file must match it. A malformed number
-                                    // throws and leaves the reader open.
+                                    // throws.
                                     CT_TarCoor[indexCT_TarCoor].coor[0] = double.Parse(Value);
                                     bX = true;
                                 }
@@ -373,7 +375,6 @@ namespace UniformityCompensation
                 if (indexLine >= Strs.Length)
                     break;
             }
-            r.Close();
             return indexCT_TarCoor;
         }
         /// <summary>
