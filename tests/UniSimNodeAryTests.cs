@@ -63,10 +63,13 @@ namespace UniformityCompensation.Tests
             string folder = Measured.TempFolder();
             UniSimNodeAry sim = new UniSimNodeAry();
 
-            sim.ReadUniNodeFile(WriteTable(folder,
+            string file = WriteTable(folder,
                 Table("_Red0", (col, row) => col.ToString()),
                 Table("_Green0", (col, row) => row.ToString()),
-                Table("_Blue2", (col, row) => "9")));
+                Table("_Blue2", (col, row) => "9"));
+            // A descriptive comment is skipped, commas and all.
+            File.WriteAllText(file, "// node gains, one row per line, 61 columns, 35 rows\n" + File.ReadAllText(file));
+            sim.ReadUniNodeFile(file);
             Render(sim, UniSimNodeAry.UFDistance._64, folder);
 
             // At 64-unit spacing a node sits every 32 pixels.

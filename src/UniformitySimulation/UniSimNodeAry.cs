@@ -67,6 +67,7 @@ namespace UniformitySimulation
             int color = 0; 
             int row = 0; 
             Regex regex = new Regex(@",\t|,|\t");
+            using (objReader)
             while ((line = objReader.ReadLine()) != null)
             {
                 if (line.StartsWith("//"))
@@ -88,7 +89,8 @@ namespace UniformitySimulation
                        row = 0; 
                        continue;
                     }
-
+                    // Any other comment line is skipped, whatever it holds.
+                    continue;
                 }
 
                 if  (line.StartsWith("{") || line.StartsWith("}")) continue;
