@@ -97,8 +97,7 @@ namespace UniformitySimulation
 
                 string[] tmpStringAry = regex.Split(line);
 
-                // Lines with three or fewer fields are skipped, which also passes over blank lines
-                // and short headers.
+                // Lines with three or fewer fields are skipped, which also passes over blank lines.
                 if  ( tmpStringAry.Length > 3 )
                  { 
                      for ( int i = 0 ; i < tmpStringAry.Length ; i++ ) 
