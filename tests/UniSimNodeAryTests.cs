@@ -91,7 +91,7 @@ namespace UniformityCompensation.Tests
             Bitmap bmp = Render(sim, UniSimNodeAry.UFDistance._64, folder);
 
             Assert.Equal(new Size(1920, 1080), bmp.Size);
-            Assert.True(File.Exists(Path.Combine(folder, "tmpBmp.bmp")));
+            Assert.Equal("BM", Encoding.ASCII.GetString(File.ReadAllBytes(Path.Combine(folder, "tmpBmp.bmp")), 0, 2));
             Assert.Equal(2, sim.SimulateLayer[16, 40].color[0, 0]);
             Assert.Equal(6, bmp.GetPixel(48, 40).R);
         }

@@ -142,10 +142,10 @@ namespace UniformitySimulation
                       }
                  }
            }
-           // Only layer 0 is rendered, and the bitmap is also written to tmpBmp.bmp in the working
-           // directory, replacing any earlier file.
+           // Only layer 0 is rendered, and the bitmap is also written as a BMP file to tmpBmp.bmp
+           // in the working directory, replacing any earlier file.
            GetBitMap(0 , out  bmp);
-           bmp.Save("tmpBmp.bmp");
+           bmp.Save("tmpBmp.bmp", ImageFormat.Bmp);
         }
 
         private void GetRefNodes(int pH, int pV, out Point pLT, out Point pRT, out Point pLB, out Point pRB)
