@@ -52,7 +52,7 @@ namespace UniformityCompensation
         /// Targets are indexed by slot. A slot whose name is empty is skipped by the build and dump
         /// methods.
         /// </summary>
-        public _CT_TarCoor[] CT_TarCoor = new _CT_TarCoor[12];
+        public _CT_TarCoor[] CT_TarCoor = new _CT_TarCoor[Def_Tracking_CT_NO];
         /// <summary>
         /// Offsets added to the default x and y coordinates by setCT_TarCoorDefault. They are
         /// static, so they apply to every Node.
@@ -170,7 +170,7 @@ namespace UniformityCompensation
             CT_TarCoor[4].CT_Gain[1] = 0;
             CT_TarCoor[4].CT_Gain[2] = 0;
             // The sxCof/syCof offset is applied to all five default slots.
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < (int)_CTType._CTSize; i++)
             {
                 CT_TarCoor[i].coor[0] += sxCof;
                 CT_TarCoor[i].coor[1] += syCof;
@@ -184,8 +184,8 @@ namespace UniformityCompensation
         public void setUserDefinedCTXYZ(int idx, double X, double Y, double Z)
         {
             CT_TarCoor[idx].name = "UserDefined";
-            CT_TarCoor[idx].coor[0] = (double)X / (double)(X + Y + Z);
-            CT_TarCoor[idx].coor[1] = (double)Y / (double)(X + Y + Z);
+            CT_TarCoor[idx].coor[0] = X / (X + Y + Z);
+            CT_TarCoor[idx].coor[1] = Y / (X + Y + Z);
             CT_TarCoor[idx].CT_Gain[0] = 0;
             CT_TarCoor[idx].CT_Gain[1] = 0;
             CT_TarCoor[idx].CT_Gain[2] = 0;
@@ -204,8 +204,8 @@ namespace UniformityCompensation
             double Y = m_RPat[255].Y;
             double Z = m_RPat[255].Z;
             CT_TarCoor[0].name = "R";
-            CT_TarCoor[0].coor[0] = (double)X / (double)(X + Y + Z);
-            CT_TarCoor[0].coor[1] = (double)Y / (double)(X + Y + Z);
+            CT_TarCoor[0].coor[0] = X / (X + Y + Z);
+            CT_TarCoor[0].coor[1] = Y / (X + Y + Z);
             CT_TarCoor[0].CT_Gain[0] = 0;
             CT_TarCoor[0].CT_Gain[1] = 0;
             CT_TarCoor[0].CT_Gain[2] = 0;
@@ -217,8 +217,8 @@ namespace UniformityCompensation
             Y = m_GPat[255].Y;
             Z = m_GPat[255].Z;
             CT_TarCoor[1].name = "G";
-            CT_TarCoor[1].coor[0] = (double)X / (double)(X + Y + Z);
-            CT_TarCoor[1].coor[1] = (double)Y / (double)(X + Y + Z);
+            CT_TarCoor[1].coor[0] = X / (X + Y + Z);
+            CT_TarCoor[1].coor[1] = Y / (X + Y + Z);
             CT_TarCoor[1].CT_Gain[0] = 0;
             CT_TarCoor[1].CT_Gain[1] = 0;
             CT_TarCoor[1].CT_Gain[2] = 0;
@@ -230,8 +230,8 @@ namespace UniformityCompensation
             Y = m_BPat[255].Y;
             Z = m_BPat[255].Z;
             CT_TarCoor[2].name = "B";
-            CT_TarCoor[2].coor[0] = (double)X / (double)(X + Y + Z);
-            CT_TarCoor[2].coor[1] = (double)Y / (double)(X + Y + Z);
+            CT_TarCoor[2].coor[0] = X / (X + Y + Z);
+            CT_TarCoor[2].coor[1] = Y / (X + Y + Z);
             CT_TarCoor[2].CT_Gain[0] = 0;
             CT_TarCoor[2].CT_Gain[1] = 0;
             CT_TarCoor[2].CT_Gain[2] = 0;
