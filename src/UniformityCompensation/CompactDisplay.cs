@@ -231,8 +231,6 @@ namespace UniformityCompensation
         public Node LinearArea(int pXL, int pXR, int pYU, int pYB, double pXPercentage, double pYPercentage)
         {
             Point pLU_Point = new Point(pXL, pYU);
-            Point pRU_Point = new Point(pXR, pYU);
-            Point pLB_Point = new Point(pXL, pYB);
             Point pRB_Point = new Point(pXR, pYB);
             return LinearArea(pLU_Point, pRB_Point, pXPercentage, pYPercentage);
         }
@@ -299,8 +297,6 @@ namespace UniformityCompensation
                 node.setPatternXYZ(i, AVGDeg(U0V0_RX, U1V0_RX, U0V1_RX, U1V1_RX, pXPercentage, pYPercentage), AVGDeg(U0V0_GY, U1V0_GY, U0V1_GY, U1V1_GY, pXPercentage, pYPercentage), AVGDeg(U0V0_BZ, U1V0_BZ, U0V1_BZ, U1V1_BZ, pXPercentage, pYPercentage));
             }
 
-            double x, y, z;
-            node.GetPatternXYZ(255, out x, out y, out z);
             return node;
         }
 
@@ -369,11 +365,10 @@ namespace UniformityCompensation
                     {
                         for (int x = startX; x <= endX; x++)
                         {
-                            double XPer = (double)((double)(x - startX) / (double)(endX - startX));
+                            double XPer = (double)(x - startX) / (double)(endX - startX);
                             double YPer = (double)(y - startY) / (double)(endY - startY);
                             pFullDisplay.Disrict[x, y] = LinearArea(h, h + 1, v, v + 1, XPer, YPer);
                             Console.WriteLine("[x,y] = [" + x + "," + y + "]");
-                            pFullDisplay.Disrict[x, y] = LinearArea(h, h + 1, v, v + 1, XPer, YPer);
                         }
                     }
                 }
@@ -484,11 +479,10 @@ namespace UniformityCompensation
                     {
                         for (int x = startX; x <= endX; x++)
                         {
-                            double XPer = (double)((double)(x - startX) / (double)(endX - startX));
+                            double XPer = (double)(x - startX) / (double)(endX - startX);
                             double YPer = (double)(y - startY) / (double)(endY - startY);
                             pDisplay.Disrict[x, y] = LinearArea(h, h + 1, v, v + 1, XPer, YPer);
                             Console.WriteLine("[x,y] = [" + x + "," + y + "]");
-                            pDisplay.Disrict[x, y] = LinearArea(h, h + 1, v, v + 1, XPer, YPer);
                         }
                     }
                 }
