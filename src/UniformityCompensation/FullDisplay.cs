@@ -57,8 +57,8 @@ namespace UniformityCompensation
             // The default grid has one node per 64 pixels, plus one so the far edge is covered.
             // For example, 3840 wide gives 60 + 1 = 61 nodes. The listed models override this with
             // fixed counts.
-            int i = (int)Math.Ceiling((double)H / 64.0) + 1;
-            int j = (int)Math.Ceiling((double)V / 64.0) + 1;
+            int i = (int)Math.Ceiling(H / 64.0) + 1;
+            int j = (int)Math.Ceiling(V / 64.0) + 1;
 
             switch (SCALARCONTROL.MonitorModelName)
             {
@@ -188,7 +188,7 @@ namespace UniformityCompensation
                         else if (gnum == 3) factor = 63 / 255.0;
                         for (n = 0; n < vNodeQty; n++)
                             for (int m = 0; m < hNodeQty; m++)
-                                Disrict[m, n].CT_TarCoor[gnum].CT_Gain[color] = (int)((double)Disrict[m, n].CT_TarCoor[0].CT_Gain[color] * factor);//*2, if external mode
+                                Disrict[m, n].CT_TarCoor[gnum].CT_Gain[color] = (int)(Disrict[m, n].CT_TarCoor[0].CT_Gain[color] * factor);//*2, if external mode
                     }
                 }
             }
@@ -553,7 +553,7 @@ namespace UniformityCompensation
             double[] Max = new double[3];
             int[,] Lut = new int[4, 3];
             System.IO.StreamWriter UcTab, UcTabTest;
-            int j, i, n;//pipe
+            int n;//pipe
             byte temp = 0;
             byte[,] UcRawTable_PA329_ColorPanel_SinglePipe_Compress;
             if (pLinear)
@@ -569,7 +569,7 @@ namespace UniformityCompensation
                         else if (gnum == 3) factor = 63 / 255.0;
                         for (n = 0; n < vNodeQty; n++)
                             for (int m = 0; m < hNodeQty; m++)
-                                Disrict[m, n].CT_TarCoor[gnum].CT_Gain[color] = (int)((double)Disrict[m, n].CT_TarCoor[0].CT_Gain[color] * factor);//*2, if external mode
+                                Disrict[m, n].CT_TarCoor[gnum].CT_Gain[color] = (int)(Disrict[m, n].CT_TarCoor[0].CT_Gain[color] * factor);//*2, if external mode
                     }
                 }
             }
@@ -864,8 +864,8 @@ namespace UniformityCompensation
             if (pUser_Specified_Lum != 0)
             {
                 y = pUser_Specified_Lum;
-                x = (double)y / W255Center.sy * W255Center.sx;
-                z = (double)y / W255Center.sy * W255Center.sz;
+                x = y / W255Center.sy * W255Center.sx;
+                z = y / W255Center.sy * W255Center.sz;
                 TargetNode.CT_TarCoor[0].TCord.X = x;
                 TargetNode.CT_TarCoor[0].TCord.Y = y;
                 TargetNode.CT_TarCoor[0].TCord.Z = z;
@@ -958,8 +958,8 @@ namespace UniformityCompensation
             if (pUser_Specified_Lum != 0)
             {
                 y = pUser_Specified_Lum;
-                x = (double)y / W255Center.sy * W255Center.sx;
-                z = (double)y / W255Center.sy * W255Center.sz;
+                x = y / W255Center.sy * W255Center.sx;
+                z = y / W255Center.sy * W255Center.sz;
                 TargetNode.CT_TarCoor[0].TCord.X = x;
                 TargetNode.CT_TarCoor[0].TCord.Y = y;
                 TargetNode.CT_TarCoor[0].TCord.Z = z;
@@ -1089,7 +1089,7 @@ namespace UniformityCompensation
             for (iU8Index = 0; iU8Index < hexIndex; iU8Index++)// The table that all values are 0 will generate fail rtk result
             {
                 if (u8Tab[iU8Index] == 0)
-                    u8Tab[iU8Index] = (byte)128;
+                    u8Tab[iU8Index] = 128;
             }
 
             for (int Row = 0; Row < Compress_NodeY; Row++)
