@@ -87,9 +87,8 @@ namespace UniformitySimulation
                         else if (line.Contains("GREEN" ) ) color = 1; 
                         else if (line.Contains("BLUE") ) color = 2;
                        row = 0; 
-                       continue;
                     }
-                    // Any other comment line is skipped, whatever it holds.
+                    // Every comment line, header or not, is skipped here.
                     continue;
                 }
 
@@ -238,17 +237,14 @@ namespace UniformitySimulation
  
         private int GetRGB  (double  pHP ,double pVP , int pLT_Lv, int pRT_Lv,  int    pLB_Lv ,    int pRB_Lv  )
         {
-            double H_P = pHP ;
-            double V_P =  pVP ;
             // Bilinear blend of four corner levels, where weights run 0 to 1 from the left or top
             // node. Example: weights 0.5 and 0 with corners 100 and 200 give 150.
-            return  (int) ( (1 - H_P)*(1 - V_P)* pLT_Lv + H_P*(1-V_P)*pRT_Lv + (1-H_P)*V_P*pLB_Lv +H_P*V_P*pRB_Lv);
+            return  (int) ( (1 - pHP)*(1 - pVP)* pLT_Lv + pHP*(1-pVP)*pRT_Lv + (1-pHP)*pVP*pLB_Lv +pHP*pVP*pRB_Lv);
         }
 
         private void GetPixelRGB(UFDistance pDistance, int pH, int pV, int layer , out byte pR, out byte pG, out byte pB)
         {
-            byte tmp = 0 ;
-            pR = pG = pB = tmp ;
+            pR = pG = pB = 0 ;
             double horizontalProp = 0.00 ;
             double verticalProp = 0.00;
             Point pLT, pRT, pLB, pRB;
